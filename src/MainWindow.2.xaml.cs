@@ -21,9 +21,6 @@ using System.Windows.Threading;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
 using PartyMix.Common;
-using PartyMix.Common.Extensions;
-using PartyMix.Common.Functions;
-using PartyMix.Engine;
 using PartyMix.Model;
 using PartyMix.Properties;
 using TagLib;
@@ -40,6 +37,7 @@ using MenuItem = System.Windows.Controls.MenuItem;
 using MessageBox = System.Windows.MessageBox;
 using OpenFileDialog = Microsoft.Win32.OpenFileDialog;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
+using TextBox = System.Windows.Controls.TextBox;
 using ToolTip = System.Windows.Controls.ToolTip;
 using UserControl = System.Windows.Controls.UserControl;
 
@@ -563,13 +561,6 @@ namespace PartyMix
                 {
                     scrollViewer.ScrollToVerticalOffset(scrollViewer.VerticalOffset + 10);
                 }
-            }
-        }
-
-        private async void lvwAvailableSongs_MouseDoubleClick(object sender, MouseButtonEventArgs e)
-        {
-            {
-                await AddSelectedSongsToPlaylist(PartyMix.Properties.Settings.Default.PlaySongOnAvailableDoubleClick);
             }
         }
 

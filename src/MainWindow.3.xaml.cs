@@ -489,7 +489,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             ProgressText = $"Downloading: {song.Artist} - {song.Title}...";
             ProgressValue = 0;
 
-            if (await DownloadSongAsync(song, _ctsBusyCancel.Token))
+            if (await DownloadAudioAsync(song, _ctsBusyCancel.Token))
             {
                 downloadCount++;
             }

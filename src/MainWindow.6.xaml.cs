@@ -272,7 +272,7 @@ public partial class MainWindow : INotifyPropertyChanged
         {
             PlaylistSongList.Status = initialPlaylistSongList.Equals(PlaylistSongList)
                 ? initialPlaylistSongList.Status
-                : SongList.ListStatus.Modified;
+                : SongList.ListStatus.Edited;
         }
         var nowPlayingSong = PlaylistSongList.Songs.FirstOrDefault(s => s.Status == Song.SongStatus.Playing);
         if (_syncData && PlaylistSongList.Status == SongList.ListStatus.Published)
@@ -288,7 +288,7 @@ public partial class MainWindow : INotifyPropertyChanged
 
     private void CurrentProject_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
-        CurrentProject.Status = initialCurrentProject.Equals(CurrentProject) ? initialCurrentProject.Status : Project.ProjectStatus.Modified;
+        CurrentProject.Status = initialCurrentProject.Equals(CurrentProject) ? initialCurrentProject.Status : Project.ProjectStatus.Edited;
     }
 
     private void ImageQRcode_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -4,7 +4,6 @@ using NAudio.Wave;
 using HtmlAgilityPack;
 using System.ComponentModel;
 using PartyMix.Common;
-using PartyMix.Handlers;
 using PartyMix.Model;
 using System.IO;
 using System.Linq;
@@ -38,20 +37,17 @@ namespace PartyMix
             Pause
         }
 
-        private readonly YoutubeExplode.YoutubeClient youtubeClient =
-            new YoutubeExplode.YoutubeClient();
-
         // Fetches artwork from iTunes and sets it on the song
         private async Task FetchArtworkFromiTunesAsync(Song song)
         {
             try
             {
-                var artworkPath = Path.Combine(SharedData.DataFolder,
+                var artworkPath = Path.Combine(SharedData.ArtworksFolder,
                     $"{song.Artist} - {song.Title}.jpg");
 
                 // Artist and title come from song metadata, so a name containing ".." could
                 // resolve outside the data folder. In that case nothing is fetched or written.
-                if (!IsInsideFolder(SharedData.DataFolder, artworkPath))
+                if (!IsInsideFolder(SharedData.ArtworksFolder, artworkPath))
                     return;
 
                 // A cached image skips the network entirely, but the song's cover is then left as

@@ -1,7 +1,5 @@
 using NAudio.Wave;
 using PartyMix.Audio;
-using PartyMix.Class;
-using PartyMix.Helpers;
 using PartyMix.Model;
 using System;
 using System.Collections.Generic;
@@ -304,12 +302,12 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                     if ((player == PlayerLeft))
                     {
                         if (videoPlayer != null && videoPlayer.IsLoaded)
-                            videoPlayer.StopVideo(VideoPlayerWindow.VideoPlayerActive.PlayerLeft, ignoreFaderOut: true);
+                            videoPlayer.StopVideo(VideoPlayerWindow.VideoPlayerActive.Left, closeIfNotUsed: true);
                     }
                     else
                     {
                         if (videoPlayer != null && videoPlayer.IsLoaded)
-                            videoPlayer.StopVideo(VideoPlayerWindow.VideoPlayerActive.PlayerRight, ignoreFaderOut: true);
+                            videoPlayer.StopVideo(VideoPlayerWindow.VideoPlayerActive.Right, closeIfNotUsed: true);
                     }
                 }
                 player.OutputDevice.Stop();
@@ -321,7 +319,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             {
                 Task.Run(() =>
                 {
-                    var waveformData = GetWaveformData(song.FilePath, pointsNo: 2000); // Detailed waveform
+                    var waveformData = GetWaveformData(song.FilePath, samplesPerPixel: 2000); // Detailed waveform
 
                     var canvas = (player == PlayerLeft) ? timelineCanvasLeft : timelineCanvasRight;
                     Application.Current.Dispatcher.Invoke(() => DrawWaveform(canvas, waveformData));
@@ -387,7 +385,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 if (player.CurrentSong.Type == Song.MediaType.Video)
                 {
                     if (videoPlayer != null && videoPlayer.IsLoaded)
-                        videoPlayer.StopVideo(player == PlayerLeft ? VideoPlayerWindow.VideoPlayerActive.PlayerLeft : VideoPlayerWindow.VideoPlayerActive.PlayerRight, ignoreFaderOut: true);
+                        videoPlayer.StopVideo(player == PlayerLeft ? VideoPlayerWindow.VideoPlayerActive.Left : VideoPlayerWindow.VideoPlayerActive.Right, closeIfNotUsed: true);
                 }
                 player.OutputDevice.Stop();
                 player.PlayTimer.Stop();

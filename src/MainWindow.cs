@@ -7,7 +7,6 @@ using NAudio.CoreAudioApi;
 using NAudio.Wave;
 using PartyMix.Audio;
 using PartyMix.Controls;
-using PartyMix.Localization;
 using PartyMix.Model;
 using System.ComponentModel;
 using System.Diagnostics;

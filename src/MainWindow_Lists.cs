@@ -207,7 +207,7 @@ namespace PartyMix
                 }
                 ProgressText = $"Downloading: {currentSong.Artist} - {currentSong.Title}...";
                 ProgressValue = 0;
-                if (await DownloadSongAsync(currentSong, _ctsBusyCancel.Token))
+                if (await DownloadAudioAsync(currentSong, _ctsBusyCancel.Token))
                 {
                     totalDownloaded++;
                 }
@@ -461,7 +461,7 @@ namespace PartyMix
             int totalAdded = LoadSongsIntoList(items, PlaylistSongList.Songs, lvwPlaylistSongs);
             if (totalAdded > 0)
             {
-                RecalculatePlayTimes(setAlarms: true, updateView: true); // just in case...
+                RecalculatePlayTimes(true, true); // just in case...
             }
             if (totalAdded > 0)
             {
@@ -609,7 +609,7 @@ namespace PartyMix
 
         private void btnRecalcPlayTimes_Click(object sender, RoutedEventArgs e)
         {
-            RecalculatePlayTimes(setAlarms: true);
+            RecalculatePlayTimes(true);
         }
 
         private void btnShuffleSongs_Click(object sender, RoutedEventArgs e)
@@ -626,7 +626,7 @@ namespace PartyMix
                 {
                     PlaylistSongList.Songs.Add(song);
                 }
-                RecalculatePlayTimes(setAlarms: true, updateView: true);
+                RecalculatePlayTimes(true, true);
                 PlaylistSongList.Status = BaseSongList.ListStatus.Edited;
                 ShowStatus(Icons.InfoIcon, "Songs shuffled.");
             }

@@ -18,7 +18,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using static PartyMix.Common;
+using PartyMix.Common;
 using System.Linq;
 using PartyMix.Model;
 

@@ -28,6 +28,8 @@ namespace PartyMix.Common
 
         public static string ApiJsonPayload = string.Empty;
 
+        public static string DeezerApiUrl = "https://api.deezer.com/search?q=";
+
         public static string YoutubeVideoURL = "https://www.youtube.com/watch?v=";
 
         public static string[] SupportedAudioFiles = { ".wav", ".mp3", ".aac", ".flac", ".ogg", ".wma", ".aiff", ".alac" };
