@@ -27,6 +27,7 @@ public class FfmpegProxy {
     }
 
     private async void OnContext(IAsyncResult ar) {
+        if (!_listener.IsListening) return;
         var context = _listener.EndGetContext(ar);
         _listener.BeginGetContext(OnContext, null);
 

@@ -415,7 +415,7 @@ namespace PartyMix
             var bmp = new BitmapImage();
             bmp.BeginInit();
                 bmp.CacheOption = BitmapCacheOption.OnLoad; // loads once and caches
-                bmp.UriSource = new Uri(path, UriKind.Relative);
+                bmp.UriSource = new Uri(path, UriKind.Absolute);
             bmp.EndInit();
 
             return bmp;
@@ -443,8 +443,8 @@ namespace PartyMix
                 if (!response.IsSuccessStatusCode) { return; }
                 var content = await response.Content.ReadAsStreamAsync();
 
-                dynamic data = await JsonSerializer.DeserializeAsync<dynamic>(content);
-                var cover = data.data[0].album.cover;
+                using var data = await JsonDocument.ParseAsync(content);
+                var cover = data.RootElement.GetProperty("data")[0].GetProperty("album").GetProperty("cover").GetString();
 
                 uri = new Uri(cover);
                 client = new HttpClient();
