@@ -12,7 +12,7 @@ namespace PartyMix.Common
         public static string JinglesFolder => Path.Combine(DownloadFolder, "Jingles");
         public static string MyListsFolder => Path.Combine(DownloadFolder, "My Lists");
 
-        private static string webURL = "https://www.partymix-host.example/public";
+        private static string webURL = Environment.GetEnvironmentVariable("PARTYMIX_WEB_URL") ?? "https://www.partymix-host.example/public";
 
         public static string ApiURL = webURL + "/api";
 
