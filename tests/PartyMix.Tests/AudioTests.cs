@@ -29,6 +29,8 @@ public class AudioTests
 
         Assert.InRange(BPMDetector.DetectBpm(clicks), 115, 125);
         Assert.Equal(0, BPMDetector.DetectBpm(silence));
+        File.Delete(clicks);
+        File.Delete(silence);
     }
 
     // Serves a fixed block of samples once, as a decoder would.

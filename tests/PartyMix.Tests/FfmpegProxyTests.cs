@@ -31,5 +31,7 @@ public class FfmpegProxyTests
         Assert.Equal("video/mp2t", response.Content.Headers.ContentType!.MediaType);
         Assert.True(body.Length > 188);
         Assert.Equal(0x47, body[0]);
+        File.Delete(video);
+        File.Delete(audio);
     }
 }

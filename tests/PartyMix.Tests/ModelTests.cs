@@ -46,6 +46,7 @@ public class ModelTests
         var unknown = SongAt(file);
         Assert.True(unknown.FileExists);
         Assert.Equal(Song.MediaType.Undefined, unknown.Type);
+        File.Delete(file);
     }
 
     private static SongList Playlist()
