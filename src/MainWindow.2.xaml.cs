@@ -523,6 +523,11 @@ namespace PartyMix
 
         void lvwPlaylistSongs_DragEnter(object sender, DragEventArgs e)
         {
+            if (e.Data.GetDataPresent("myFormat"))
+            {
+                e.Effects = DragDropEffects.Move;
+                return;
+            }
             if (e.Data.GetDataPresent(DataFormats.FileDrop) ||
                 e.Data.GetDataPresent(typeof(List<Song>)))
             {
@@ -538,6 +543,10 @@ namespace PartyMix
                 e.Data.GetDataPresent(typeof(List<Song>)))
             {
                 e.Effects = DragDropEffects.Copy;
+            }
+            else if (e.Data.GetDataPresent("myFormat"))
+            {
+                e.Effects = DragDropEffects.Move;
             }
             else
             {

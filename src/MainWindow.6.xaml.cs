@@ -232,7 +232,7 @@ public partial class MainWindow : INotifyPropertyChanged
                         FileName = Path.GetFullPath(Path.Combine(DownloadFolder, filename)),
                         UseShellExecute = true
                     });
-                    Application.Current.Shutdown();
+                    Application.Current.Dispatcher.Invoke(() => Application.Current.Shutdown());
                 }
             }
         }

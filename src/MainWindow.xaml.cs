@@ -434,6 +434,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         _ = Task.Run(CheckForUpdateAsync);
 
         DataContext = this;
+        PlaylistSongList = _playlistSongList;
+        CurrentProject = _currentProject;
 
         //general settings
         WindowState = (WindowState)Properties.Settings.Default.WindowState;

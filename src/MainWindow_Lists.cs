@@ -303,7 +303,7 @@ namespace PartyMix
             if (ImportListFromJson(out string filePath, out SongList _openedSongList))
             {
                 PlaylistSongList = _openedSongList;
-                if (filePath != _openedSongList.FullPath) // The list was loaded, but it was moved to a different path. We should update songs paths.
+                if (filePath != _openedSongList.FullPath || _openedSongList.Status == BaseSongList.ListStatus.Edited) // The list was loaded, but it was moved to a different path. We should update songs paths.
                 {
                     var loaded = await FixBrokenLinks(filePath);
                     ShowStatus(Icons.WarningIcon, $"Playlist loaded. Total songs into list: {PlaylistSongList.Songs.Count}. Fixed broken links for {loaded} songs.");

@@ -18,7 +18,12 @@ namespace PartyMix.Model
         public string FullPath
         {
             get { return _fullPath; }
-            set { _fullPath = value; OnPropertyChanged("FullPath"); }
+            set
+            {
+                _fullPath = value;
+                OnPropertyChanged("FullPath");
+                this.Name = (FullPath == string.Empty ? "" : Path.GetFileNameWithoutExtension(FullPath));
+            }
         }
 
         private string _name = string.Empty;
