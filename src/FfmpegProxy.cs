@@ -28,7 +28,12 @@ public class FfmpegProxy {
 
     private async void OnContext(IAsyncResult ar) {
         if (!_listener.IsListening) return;
-        var context = _listener.EndGetContext(ar);
+        HttpListenerContext context;
+        try {
+            context = _listener.EndGetContext(ar);
+        } catch (ObjectDisposedException) {
+            return;
+        }
         _listener.BeginGetContext(OnContext, null);
 
         context.Response.ContentType = "video/mp2t";
