@@ -39,7 +39,7 @@ namespace PartyMix {
             }
 
             // Compute average & detect peaks
-            double avgEnergy = energyValues.Average();
+            double avgEnergy = energyValues.DefaultIfEmpty(0).Average();
             var peaks = new List<int>();
 
             for (int i = 1; i < energyValues.Count - 1; i++) {

@@ -173,6 +173,8 @@ namespace PartyMix
 
         private bool SaveList(SongList list, String filePath)
         {
+            string previousPath = list.FullPath;
+            var previousStatus = list.Status;
             try
             {
                 list.Name = Path.GetFileNameWithoutExtension(filePath);
@@ -190,8 +192,11 @@ namespace PartyMix
                 File.WriteAllText(filePath, jsonString);
                 return File.Exists(filePath);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                list.FullPath = previousPath;
+                list.Status = previousStatus;
+                ShowStatus(Icons.ErrorIcon, $"List not saved because of an error: {ex.Message}.");
                 return false;
             }
         }
@@ -329,6 +334,8 @@ namespace PartyMix
 
         private bool SaveProject(Project project, String projectPath)
         {
+            string previousPath = project.FullPath;
+            var previousStatus = project.Status;
             try
             {
                 project.Name = Path.GetFileNameWithoutExtension(projectPath);
@@ -342,8 +349,11 @@ namespace PartyMix
                 File.WriteAllText(projectPath, jsonString);
                 return File.Exists(projectPath);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                project.FullPath = previousPath;
+                project.Status = previousStatus;
+                ShowStatus(Icons.ErrorIcon, $"Project not saved because of an error: {ex.Message}.");
                 return false;
             }
         }
@@ -709,6 +719,8 @@ namespace PartyMix
         {
             var listView = sender as ListView;
             var parentItem = VisualUpwardSearch<ListViewItem>((DependencyObject)e.OriginalSource);
+            // Store the mouse position
+            dragStartPoint = e.GetPosition(null);
 
             // if there's more than one item selected, we might be getting ready to drag.
             if (parentItem != null && parentItem.IsSelected)
@@ -717,8 +729,6 @@ namespace PartyMix
                 {
                     if (item.IsEditing)
                     {
-                        // Store the mouse position
-                        dragStartPoint = e.GetPosition(null);
                         return;
                     }
 

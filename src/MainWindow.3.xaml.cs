@@ -618,8 +618,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            ShowStatus(Icons.ErrorIcon, $"Playlist not published due to an error: {ex.Message}");
         }
     }
 
@@ -661,8 +662,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            ShowStatus(Icons.ErrorIcon, $"Playlist not updated due to an error: {ex.Message}");
         }
     }
     
@@ -718,8 +720,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 
                 if (publishedPlaylistCollectionChanged)
                 {
-                    await PublishPlaylistSongPositions();                    
                     publishedPlaylistCollectionChanged = false;
+                    if (!await PublishPlaylistSongPositions())
+                        publishedPlaylistCollectionChanged = true;
                 }
 
                 await Task.Delay(Settings.Default.SyncDataPeriod, token);
@@ -759,7 +762,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         }, token);
     }
 
-    private async Task PublishPlaylistSongPositions()
+    private async Task<bool> PublishPlaylistSongPositions()
     {
         try
         {
@@ -788,8 +791,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         }
         catch (Exception)
         {
-          
+            return false;
         }        
+        return true;
     }
 
     private async Task GetRating(bool updateSyncDataContent = false)

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -311,7 +312,7 @@ namespace PartyMix
                             break;
 
                         case Command.MasterVolume:
-                            if (float.TryParse(commandObj.GetProperty("command_info").GetString(), out float masterVolume))
+                            if (float.TryParse(commandObj.GetProperty("command_info").GetString(), NumberStyles.Float, CultureInfo.InvariantCulture, out float masterVolume))
                             {
                                 commandsToRun.Add(() => MasterVolume = masterVolume);
                             }
@@ -433,8 +434,9 @@ namespace PartyMix
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ShowStatus(Icons.ErrorIcon, $"Playlist rating not reset due to an error: {ex.Message}");
             }
         }
         private async void SetPlayedSong(string songCode, SongPlayedAction playedAction)

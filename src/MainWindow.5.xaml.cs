@@ -46,7 +46,7 @@ namespace PartyMix
 
         private async Task<string> GetLyrics(string artist, string title)
         {
-            string lyricsPath = Path.Combine(SharedData.LyricsFolder, $"{artist}-{title}.txt");
+            string lyricsPath = Path.Combine(SharedData.LyricsFolder, CleanFileName($"{artist}-{title}") + ".txt");
 
             if (File.Exists(lyricsPath))
             {
@@ -301,8 +301,8 @@ namespace PartyMix
         {
             // API username & password from user settings
             SharedData.ApiJsonPayload = @"""username"":""###USER###"",""password"":""###PASS###""";
-            SharedData.ApiJsonPayload = SharedData.ApiJsonPayload.Replace("###USER###", Settings.Default.LoginUsername);
-            SharedData.ApiJsonPayload = SharedData.ApiJsonPayload.Replace("###PASS###", Cryptor.Decrypt(Settings.Default.LoginPassword));
+            SharedData.ApiJsonPayload = SharedData.ApiJsonPayload.Replace("###USER###", JsonEncodedText.Encode(Settings.Default.LoginUsername).ToString());
+            SharedData.ApiJsonPayload = SharedData.ApiJsonPayload.Replace("###PASS###", JsonEncodedText.Encode(Cryptor.Decrypt(Settings.Default.LoginPassword)).ToString());
 
             // Tooltip
             Application.Current.Resources[typeof(ToolTip)] = Settings.Default.ShowToolTip ? Application.Current.Resources["EnabledToolTipStyle"] : Application.Current.Resources["DisabledToolTipStyle"];
@@ -395,7 +395,7 @@ namespace PartyMix
 
             try
             {
-                var _client = new HttpClient();
+                using var _client = new HttpClient();
                 using var request = new HttpRequestMessage(HttpMethod.Head, url);
                 using var response = await _client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cts.Token);
                 return response.IsSuccessStatusCode;
@@ -646,8 +646,9 @@ namespace PartyMix
                         break;
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
+                ShowStatus(Icons.ErrorIcon, $"Search failed because of an error: {ex.Message}.");
             }
 
             return songList;
@@ -688,8 +689,9 @@ namespace PartyMix
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
+                ShowStatus(Icons.ErrorIcon, $"Playlist not loaded because of an error: {ex.Message}.");
             }
 
             return songList;

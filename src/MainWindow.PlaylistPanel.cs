@@ -332,6 +332,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             player.CurrentSong = song;
 
             // Load audio file
+            player.AudioFile?.Dispose();
             player.AudioFile = new AudioFileReader(player.CurrentSong.FilePath);
             var slider = (player == PlayerLeft) ? sliderVolumePlayerLeft : sliderVolumePlayerRight;
             player.AudioFile.Volume = ((float)slider.Value) / 100.0f;
@@ -416,6 +417,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 }
             }
 
+            player.AudioFile?.Dispose();
             player.AudioFile = null;
             player.CurrentPosition = 0;
             player.MaxPosition = 0;

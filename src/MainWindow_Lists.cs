@@ -6,6 +6,7 @@ using PartyMix.Model;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -396,14 +397,22 @@ namespace PartyMix
                     string exportPath = dialog.SelectedPath;
                     if (Directory.Exists(exportPath))
                     {
-                        await ExportPlaylistData(exportPath);
-                        ShowStatus(Icons.InfoIcon, "Playlist data exported to " + exportPath + ".");
+                        try
+                        {
+                            if (await ExportPlaylistData(exportPath))
+                                ShowStatus(Icons.InfoIcon, "Playlist data exported to " + exportPath + ".");
+                        }
+                        catch (Exception ex)
+                        {
+                            InProgress = false;
+                            ShowStatus(Icons.ErrorIcon, $"Playlist data not exported because of an error: {ex.Message}.");
+                        }
                     }
                 }
             }
         }
 
-        private Task ExportPlaylistData(string exportPath)
+        private Task<bool> ExportPlaylistData(string exportPath)
         {
             return Task.Run(() =>
             {
@@ -440,7 +449,7 @@ namespace PartyMix
                     }
                 }
                 InProgress = false;
-                SaveList(exportSongList, exportSongList.FullPath);
+                return SaveList(exportSongList, exportSongList.FullPath);
             });
         }
 
@@ -536,13 +545,14 @@ namespace PartyMix
 
         private void btnAlarmSong_Click(object sender, RoutedEventArgs e)
         {
-            Song alarmedSong = (Song)lvwPlaylistSongs.SelectedItem;
+            if (lvwPlaylistSongs.SelectedItem is not Song alarmedSong)
+                return;
             if (!alarmedSong.Alarmed)
             {
                 string inputText = Interaction.InputBox("Insert date/time [dd.MM.YYYY HH:mm]:", "Set alarm for selected song", DateTime.Now.ToString("dd.MM.yyyy HH:mm"));
                 if (inputText != string.Empty)
                 {
-                    if (DateTime.TryParse(inputText, out DateTime result))
+                    if (DateTime.TryParseExact(inputText, "dd.MM.yyyy HH:mm", CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime result))
                     {
                         alarmedSong.PlayTime = result;
                         alarmedSong.Alarmed = true;
@@ -568,7 +578,7 @@ namespace PartyMix
         {
             var selectedSongs = lvwPlaylistSongs.SelectedItems.Cast<Song>();
             var selectedCodeValues = selectedSongs.Select(s => s.Code).ToHashSet();
-            if (selectedSongs.First().Grouped) // must be just ungroup...
+            if (selectedSongs.FirstOrDefault()?.Grouped == true) // must be just ungroup...
             {
                 foreach (var song in selectedSongs.ToList())
                 {

@@ -498,6 +498,7 @@ namespace PartyMix
         {
             // Passing false stops each side without StopVideo calling Close again on a window that
             // is already closing.
+            _timer.Stop();
             this.StopVideo(VideoPlayerActive.Left, false);
             this.StopVideo(VideoPlayerActive.Right, false);
         }

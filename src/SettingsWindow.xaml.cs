@@ -294,7 +294,15 @@ namespace PartyMix
                 waveIn.Dispose();
                 waveIn = null;
             };
-            waveIn.StartRecording();
+            try
+            {
+                waveIn.StartRecording();
+            }
+            catch
+            {
+                writer.Dispose();
+                throw;
+            }
         }
 
         private void StopRecordJingle()
@@ -334,6 +342,13 @@ namespace PartyMix
                 StopRecordJingle();
                 btnRecordJingle.Content = "Record Jingle";
             }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            // A recording still running when the window closes is stopped, which releases the device and the file.
+            waveIn?.StopRecording();
+            base.OnClosed(e);
         }
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
@@ -544,21 +559,29 @@ namespace PartyMix
             string jsonContent = "{" + SharedData.ApiJsonPayload + "," + "\"function\":" +
                                  "\"delete_published_list\"," + "\"playlist_id\":" + listId +
                                  "}";
-            using (var httpClient = new HttpClient())
+            try
             {
-                httpClient.DefaultRequestHeaders.Add("Authorization", SharedData.ApiToken);
-                var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
-                var response = await httpClient.PostAsync(SharedData.ApiURL, content);
-                if (response.IsSuccessStatusCode)
+                using (var httpClient = new HttpClient())
                 {
-                    string result = await response.Content.ReadAsStringAsync();
-                    JsonElement jsonObj = JsonSerializer.Deserialize<JsonElement>(result);
-                    if (jsonObj.GetProperty("status").GetBoolean())
+                    httpClient.DefaultRequestHeaders.Add("Authorization", SharedData.ApiToken);
+                    var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
+                    var response = await httpClient.PostAsync(SharedData.ApiURL, content);
+                    if (response.IsSuccessStatusCode)
                     {
-                        // Handle successful deletion
-                        GetPublishedLists(); // Refresh the list after deletion
+                        string result = await response.Content.ReadAsStringAsync();
+                        JsonElement jsonObj = JsonSerializer.Deserialize<JsonElement>(result);
+                        if (jsonObj.GetProperty("status").GetBoolean())
+                        {
+                            // Handle successful deletion
+                            GetPublishedLists(); // Refresh the list after deletion
+                        }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Error deleting the playlist. Error: {ex.Message}", "Error", MessageBoxButton.OK,
+                    MessageBoxImage.Error);
             }
         }
         
@@ -571,8 +594,8 @@ namespace PartyMix
         private void CorrectPayloadWithSettingsData()
         {
             SharedData.ApiJsonPayload = "\"username\":\"###USER###\",\"password\":\"###PASS###\"";
-            SharedData.ApiJsonPayload = SharedData.ApiJsonPayload.Replace("###USER###", tbUserName.Text);
-            SharedData.ApiJsonPayload = SharedData.ApiJsonPayload.Replace("###PASS###", tbPassword.Password);
+            SharedData.ApiJsonPayload = SharedData.ApiJsonPayload.Replace("###USER###", JsonEncodedText.Encode(tbUserName.Text).ToString());
+            SharedData.ApiJsonPayload = SharedData.ApiJsonPayload.Replace("###PASS###", JsonEncodedText.Encode(tbPassword.Password).ToString());
         }
         private void btnDeletePublishedList_Click(object sender, RoutedEventArgs e)
         {
@@ -617,20 +640,28 @@ namespace PartyMix
                                  "\"change_status_published_list\"," + "\"playlist_id\":" + id + "," + "\"status\":" +
                                  dBstatus+
                                  "}";
-            using (var httpClient = new HttpClient())
+            try
             {
-                httpClient.DefaultRequestHeaders.Add("Authorization", SharedData.ApiToken);
-                var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
-                var response = await httpClient.PostAsync(SharedData.ApiURL, content);
-                if (response.IsSuccessStatusCode)
+                using (var httpClient = new HttpClient())
                 {
-                    string result = await response.Content.ReadAsStringAsync();
-                    JsonElement jsonObj = JsonSerializer.Deserialize<JsonElement>(result);
-                    if (jsonObj.GetProperty("status").GetBoolean())
+                    httpClient.DefaultRequestHeaders.Add("Authorization", SharedData.ApiToken);
+                    var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
+                    var response = await httpClient.PostAsync(SharedData.ApiURL, content);
+                    if (response.IsSuccessStatusCode)
                     {
-                        GetPublishedLists(); // Refresh the list after status change
+                        string result = await response.Content.ReadAsStringAsync();
+                        JsonElement jsonObj = JsonSerializer.Deserialize<JsonElement>(result);
+                        if (jsonObj.GetProperty("status").GetBoolean())
+                        {
+                            GetPublishedLists(); // Refresh the list after status change
+                        }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Error changing the playlist status. Error: {ex.Message}", "Error", MessageBoxButton.OK,
+                    MessageBoxImage.Error);
             }
         }
 
@@ -689,45 +720,53 @@ namespace PartyMix
         {
             string jsonContent = "{" + SharedData.ApiJsonPayload + "," +
                                  "\"function\":\"get_list_songs\"," + "\"playlist_id\":" + list.Id + "}";
-            using (var httpClient = new HttpClient())
+            try
             {
-                httpClient.DefaultRequestHeaders.Add("Authorization", SharedData.ApiToken);
-                var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
-                var response = await httpClient.PostAsync(SharedData.ApiURL, content);
-                if (response.IsSuccessStatusCode)
+                using (var httpClient = new HttpClient())
                 {
-                    string result = await response.Content.ReadAsStringAsync();
-                    JsonElement jsonObj = JsonSerializer.Deserialize<JsonElement>(result);
-                    if (jsonObj.GetProperty("status").GetBoolean())
+                    httpClient.DefaultRequestHeaders.Add("Authorization", SharedData.ApiToken);
+                    var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
+                    var response = await httpClient.PostAsync(SharedData.ApiURL, content);
+                    if (response.IsSuccessStatusCode)
                     {
-                        List<Song> songs = JsonSerializer.Deserialize<List<Song>>(jsonObj.GetProperty("songs")
-                            .ToString());
-                        var publishedListId = list.Id;
-                        if(list.Credentials == PublishedSongList.Credential.Consumer)
+                        string result = await response.Content.ReadAsStringAsync();
+                        JsonElement jsonObj = JsonSerializer.Deserialize<JsonElement>(result);
+                        if (jsonObj.GetProperty("status").GetBoolean())
                         {
-                            list.Id = string.Empty;
-                            list.Code = string.Empty;
-                        }
-                        list.FullPath = path;
-                        list.Songs = new ObservableCollection<Song>(songs);
-                        list.Status = BaseSongList.ListStatus.Saved;
-                        foreach (Song selectedSong in list.Songs)
-                        {
-                            if (selectedSong.Code.Length==11)
+                            List<Song> songs = JsonSerializer.Deserialize<List<Song>>(jsonObj.GetProperty("songs")
+                                .ToString());
+                            var publishedListId = list.Id;
+                            if(list.Credentials == PublishedSongList.Credential.Consumer)
                             {
-                                selectedSong.FilePath = SharedData.YoutubeVideoURL + selectedSong.Code;
+                                list.Id = string.Empty;
+                                list.Code = string.Empty;
                             }
+                            list.FullPath = path;
+                            list.Songs = new ObservableCollection<Song>(songs);
+                            list.Status = BaseSongList.ListStatus.Saved;
+                            foreach (Song selectedSong in list.Songs)
+                            {
+                                if (selectedSong.Code.Length==11)
+                                {
+                                    selectedSong.FilePath = SharedData.YoutubeVideoURL + selectedSong.Code;
+                                }
+                            }
+                            var json = JsonSerializer.Serialize<SongList>(list);
+                            File.WriteAllText(list.FullPath, json);
+                            if (list.Credentials == PublishedSongList.Credential.Consumer)
+                            {
+                                DeletePublishedList(publishedListId); // Delete the list from the API after downloading
+                            }
+                            MessageBox.Show("Playlist downloaded successfully!", "Success",
+                                MessageBoxButton.OK, MessageBoxImage.Information);
                         }
-                        var json = JsonSerializer.Serialize<SongList>(list);
-                        File.WriteAllText(list.FullPath, json);
-                        if (list.Credentials == PublishedSongList.Credential.Consumer)
-                        {
-                            DeletePublishedList(publishedListId); // Delete the list from the API after downloading
-                        }
-                        MessageBox.Show("Playlist downloaded successfully!", "Success",
-                            MessageBoxButton.OK, MessageBoxImage.Information);
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Error downloading the playlist. Error: {ex.Message}", "Error", MessageBoxButton.OK,
+                    MessageBoxImage.Error);
             }
         }
 
@@ -771,26 +810,34 @@ namespace PartyMix
             string jsonContent = "{" + SharedData.ApiJsonPayload + "," +
                                  "\"function\":\"share_published_list\"," + "\"playlist_id\":" + list.Id + "," +
                                  "\"email\":\"" + email + "\"}";
-            using (var httpClient = new HttpClient())
+            try
             {
-                httpClient.DefaultRequestHeaders.Add("Authorization", SharedData.ApiToken);
-                var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
-                var response = await httpClient.PostAsync(SharedData.ApiURL, content);
-                if (response.IsSuccessStatusCode)
+                using (var httpClient = new HttpClient())
                 {
-                    string result = await response.Content.ReadAsStringAsync();
-                    JsonElement jsonObj = JsonSerializer.Deserialize<JsonElement>(result);
-                    if (jsonObj.GetProperty("status").GetBoolean())
+                    httpClient.DefaultRequestHeaders.Add("Authorization", SharedData.ApiToken);
+                    var content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
+                    var response = await httpClient.PostAsync(SharedData.ApiURL, content);
+                    if (response.IsSuccessStatusCode)
                     {
-                        MessageBox.Show($"Playlist {list.Name} shared successfully with {email}!", "Success",
-                            MessageBoxButton.OK, MessageBoxImage.Information);
-                    }
-                    else
-                    {
-                        MessageBox.Show($"Failed to share playlist {list.Name} with {email}. Please check email.",
-                            "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        string result = await response.Content.ReadAsStringAsync();
+                        JsonElement jsonObj = JsonSerializer.Deserialize<JsonElement>(result);
+                        if (jsonObj.GetProperty("status").GetBoolean())
+                        {
+                            MessageBox.Show($"Playlist {list.Name} shared successfully with {email}!", "Success",
+                                MessageBoxButton.OK, MessageBoxImage.Information);
+                        }
+                        else
+                        {
+                            MessageBox.Show($"Failed to share playlist {list.Name} with {email}. Please check email.",
+                                "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Error sharing the playlist. Error: {ex.Message}", "Error", MessageBoxButton.OK,
+                    MessageBoxImage.Error);
             }
         }
 
@@ -815,23 +862,40 @@ namespace PartyMix
 
         private async Task DownloadFileAsync(string url, string destinationPath)
         {
-            using (var httpClient = new HttpClient())
-            using (var response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
+            try
             {
-                response.EnsureSuccessStatusCode();
-                using (var stream = await response.Content.ReadAsStreamAsync())
-                using (var fileStream = new FileStream(destinationPath, FileMode.Create, FileAccess.Write,
-                           FileShare.None))
+                using (var httpClient = new HttpClient())
+                using (var response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
                 {
-                    await stream.CopyToAsync(fileStream);
+                    response.EnsureSuccessStatusCode();
+                    using (var stream = await response.Content.ReadAsStreamAsync())
+                    using (var fileStream = new FileStream(destinationPath, FileMode.Create, FileAccess.Write,
+                               FileShare.None))
+                    {
+                        await stream.CopyToAsync(fileStream);
+                    }
                 }
+            }
+            catch
+            {
+                // A download that failed partway leaves no partial file behind.
+                File.Delete(destinationPath);
+                throw;
             }
         }
 
 
-        private void btnGetDemoJingles_Click(object sender, RoutedEventArgs e)
+        private async void btnGetDemoJingles_Click(object sender, RoutedEventArgs e)
         {
-            GetDemoJingles();
+            try
+            {
+                await GetDemoJingles();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Error downloading demo jingles. Error: {ex.Message}", "Error", MessageBoxButton.OK,
+                    MessageBoxImage.Error);
+            }
         }
 
         private void tbPassword_PreviewKeyDown(object sender, KeyEventArgs e)

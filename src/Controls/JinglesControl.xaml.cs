@@ -73,6 +73,7 @@ namespace PartyMix.Controls
             if (File.Exists(filePath))
             {
                 JinglePlayer.OutputDevice.Stop();
+                JinglePlayer.AudioFile?.Dispose();
                 JinglePlayer.AudioFile = new NAudio.Wave.AudioFileReader(filePath);
                 JinglePlayer.AudioFile.Volume = 1f;
                 JinglePlayer.OutputDevice.Init(JinglePlayer.AudioFile);

@@ -170,6 +170,8 @@ namespace PartyMix.Model
                 No = this.No,
                 Artist = this.Artist,
                 Title = this.Title,
+                Year = this.Year,
+                Album = this.Album,
                 Duration = this.Duration,
                 PlayTime = this.PlayTime,
                 FilePath = this.FilePath,

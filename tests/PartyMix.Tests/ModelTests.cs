@@ -52,7 +52,7 @@ public class ModelTests
     private static SongList Playlist()
     {
         var list = new SongList { Id = "7", FullPath = "/lists/Party.pml", IsPrivate = false };
-        list.Songs.Add(new Song { Code = "AAAAAA", No = 1, Artist = "Abba", Title = "SOS" });
+        list.Songs.Add(new Song { Code = "AAAAAA", No = 1, Artist = "Abba", Title = "SOS", Year = "1975", Album = "ABBA" });
         list.Songs.Add(new Song { Code = "BBBBBB", No = 2, Artist = "Queen", Title = "Bicycle", GroupedCodes = ["AAAAAA"] });
         return list;
     }
@@ -63,6 +63,8 @@ public class ModelTests
         var list = Playlist();
         Assert.True(list.Clone().Equals(list));
         Assert.Equal("Party", list.Name);
+        var copied = list.Clone().Songs[0];
+        Assert.Equal(("1975", "ABBA"), (copied.Year, copied.Album));
 
         var moved = list.Clone();
         moved.Songs.Move(0, 1);
