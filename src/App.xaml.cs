@@ -1,8 +1,5 @@
-using System;
-using System.IO;
 using System.Windows;
 using System.Windows.Interop;
-using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace PartyMix

@@ -1,45 +1,17 @@
-using System;
-using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.IO;
-using System.Linq;
-using System.Media;
-using System.Runtime.InteropServices.ComTypes;
-using System.Security.Cryptography;
 using System.Text.Json;
-using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using System.Windows.Media;
-using System.Windows.Media.Animation;
-using System.Windows.Media.Effects;
-using System.Windows.Threading;
-using NAudio.Wave;
-using NAudio.Wave.SampleProviders;
 using PartyMix.Common;
 using PartyMix.Model;
 using PartyMix.Properties;
-using TagLib;
-using Binding = System.Windows.Data.Binding;
-using Brushes = System.Windows.Media.Brushes;
-using Color = System.Windows.Media.Color;
-using ComboBox = System.Windows.Controls.ComboBox;
-using Control = System.Windows.Controls.Control;
-using CornerRadius = System.Windows.CornerRadius;
 using File = System.IO.File;
-using Image = System.Windows.Controls.Image;
-using ListBox = System.Windows.Controls.ListBox;
-using MenuItem = System.Windows.Controls.MenuItem;
-using MessageBox = System.Windows.MessageBox;
 using OpenFileDialog = Microsoft.Win32.OpenFileDialog;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
 using TextBox = System.Windows.Controls.TextBox;
-using ToolTip = System.Windows.Controls.ToolTip;
-using UserControl = System.Windows.Controls.UserControl;
 
 namespace PartyMix
 {

@@ -1,25 +1,13 @@
-using NAudio.CoreAudioApi;
-using NAudio.Wave;
 using PartyMix.Common;
 using PartyMix.Model;
-using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
 using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Net.Http;
-using System.Net.Mail;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Threading;
-using Instance = PartyMix.Common.SharedData;
 
 namespace PartyMix
 {

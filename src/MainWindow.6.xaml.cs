@@ -1,25 +1,13 @@
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Threading;
 using FFMpegCore;
-using NAudio.CoreAudioApi;
-using NAudio.CoreAudioApi.Interfaces;
-using PartyMix.Common;
-using PartyMix.Lyrics;
 using PartyMix.Model;
 using PartyMix.Properties;
-using TagLib;
-using YoutubeExplode;
 using static PartyMix.Common.SharedData;
-using Debug = System.Diagnostics.Debug;
 using File = System.IO.File;
 using Path = System.IO.Path;
 

@@ -1,28 +1,10 @@
 using FFMpegCore;
-using Microsoft.Win32;
-using NAudio.Wave;
-using HtmlAgilityPack;
 using System.ComponentModel;
 using PartyMix.Common;
 using PartyMix.Model;
-using System.IO;
-using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
 using System.Text.Json;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using System.Windows.Threading;
-using YoutubeExplode;
-using YoutubeExplode.Search;
-using YoutubeExplode.Videos;
-using YoutubeExplode.Videos.ClosedCaptions;
-using YoutubeExplode.Videos.Streams;
 
 namespace PartyMix
 {

@@ -1,26 +1,5 @@
-using NAudio.CoreAudioApi;
-using NAudio.Wave;
 using System.ComponentModel;
-using System.IO;
-using System.Net.WebSockets;
-using System.Runtime.CompilerServices;
-using System.Threading;
-using System.Timers;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Threading;
-using Application = System.Windows.Application;
-using Button = System.Windows.Controls.Button;
-using DataFormats = System.Windows.DataFormats;
-using DragDropEffects = System.Windows.DragDropEffects;
-using ListBox = System.Windows.Controls.ListBox;
-using MessageBox = System.Windows.MessageBox;
-using Path = System.IO.Path;
-using PlaybackState = NAudio.Wave.PlaybackState;
-using ProgressBar = System.Windows.Controls.ProgressBar;
-using TextBox = System.Windows.Controls.TextBox;
-using Timer = System.Timers.Timer;
 
 namespace PartyMix
 {

@@ -1,25 +1,14 @@
 using System.ComponentModel;
-using System.IO;
-using System.IO.Compression;
-using System.Net.Http.Json;
-using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using FFMpegCore;
-using FFMpegCore.Enums;
-using HtmlAgilityPack;
 using NAudio.CoreAudioApi;
-using NAudio.CoreAudioApi.Interfaces;
-using NAudio.Wave;
 using PartyMix.Audio;
 using PartyMix.Common;
 using PartyMix.Controls;
 using PartyMix.Lyrics;
 using PartyMix.Model;
-using System.Security.Cryptography;
-using TagLibSharp = TagLib;
 
 namespace PartyMix;
 

@@ -1,17 +1,9 @@
-using FFMpegCore;
 using Microsoft.VisualBasic;
 using Microsoft.Win32;
 using PartyMix.Common;
 using PartyMix.Model;
-using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using System.IO;
-using System.Linq;
-using System.Text.Json;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows;
 
 namespace PartyMix

@@ -7,19 +7,12 @@
  * mirrors the Left player's position into the slider. Double-click toggles full screen, and
  * LoadSubtitle parses a matching SRT file into cues.
  */
-using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using System.Windows.Interop;
-using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using PartyMix.Common;
-using System.Linq;
 using PartyMix.Model;
 
 namespace PartyMix

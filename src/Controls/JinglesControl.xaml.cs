@@ -1,7 +1,5 @@
 using PartyMix.Model;
 using PartyMix.Properties;
-using System.IO;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 

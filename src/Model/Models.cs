@@ -3,8 +3,6 @@
  * player-location texts. AppSettings groups the saved preferences with their defaults and nests a
  * VisualizerSettings. SubtitleEntry holds one parsed caption cue with its start, end and text.
  */
-using System;
-
 namespace PartyMix.Model
 {
     public static class ConnectionStatus

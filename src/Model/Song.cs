@@ -1,11 +1,7 @@
 using PartyMix.Common;
 using System.ComponentModel;
-using System.Linq;
-using System.Net.Http.Json;
 using System.Text.Json.Serialization;
 using System.Windows.Media.Imaging;
-using YoutubeExplode;
-using YoutubeExplode.Videos.Streams;
 
 namespace PartyMix.Model
 {

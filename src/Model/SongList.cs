@@ -1,4 +1,3 @@
-using PartyMix.Common;
 using System.Collections.ObjectModel;
 using System.Text.Json.Serialization;
 
