@@ -635,7 +635,7 @@ namespace PartyMix
                     }
                     else if (File.Exists(sourcePath))
                     {
-                        if (PartyMix.Common.SharedData.SupportedAudioFiles.Contains(Path.GetExtension(sourcePath), StringComparer.OrdinalIgnoreCase))
+                        if (SharedData.SupportedAudioFiles.Contains(Path.GetExtension(sourcePath), StringComparer.OrdinalIgnoreCase))
                         {
                             if (AddSongIntoList(AvailableSongList.Songs, lvwAvailableSongs, sourcePath))
                             {
@@ -659,13 +659,13 @@ namespace PartyMix
                 if (e.ChangedButton == MouseButton.Left)
                 {
                     LoadSong(item, PlayerLeft);
-                    if (PartyMix.Properties.Settings.Default.PlaySongOnPlaylistDoubleClick)
+                    if (Settings.Default.PlaySongOnPlaylistDoubleClick)
                     {
                         PlaySong(PlayerLeft);
                         if (AutoMixer)
                         {
                             fadeToRight = true;
-                            StopSongOnAutoFade = PartyMix.Properties.Settings.Default.StopSongOnAutoFadePlaylistDoubleClick;
+                            StopSongOnAutoFade = Settings.Default.StopSongOnAutoFadePlaylistDoubleClick;
                             fadeTimer.Start();
                         }
                     }
@@ -673,13 +673,13 @@ namespace PartyMix
                 else if (e.ChangedButton == MouseButton.Right)
                 {
                     LoadSong(item, PlayerRight);
-                    if (PartyMix.Properties.Settings.Default.PlaySongOnPlaylistDoubleClick)
+                    if (Settings.Default.PlaySongOnPlaylistDoubleClick)
                     {
                         PlaySong(PlayerRight);
                         if (AutoMixer)
                         {
                             fadeToRight = false;
-                            StopSongOnAutoFade = PartyMix.Properties.Settings.Default.StopSongOnAutoFadePlaylistDoubleClick;
+                            StopSongOnAutoFade = Settings.Default.StopSongOnAutoFadePlaylistDoubleClick;
                             fadeTimer.Start();
                         }
                     }

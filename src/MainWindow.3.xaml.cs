@@ -671,23 +671,17 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 {
                     await GetRating(true);
                 }
-                catch (HttpRequestException ex) 
+                catch (HttpRequestException)
                 {
-                    if(ex is not null)  // to remove "unused variable" warning.
-                    {
-                        ShowStatus(Icons.WarningIcon, $"Rating sync failed. No internet?");
-                        await Task.Delay(3000, token);
-                    }                    
+                    ShowStatus(Icons.WarningIcon, $"Rating sync failed. No internet?");
+                    await Task.Delay(3000, token);
                 }
                 catch (TaskCanceledException)
                 {
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    if(ex is not null) // to remove "unused variable" warning.
-                    {
-                        await Task.Delay(3000, token);                        
-                    }                    
+                    await Task.Delay(3000, token);
                 }
                 
                 if (publishedPlaylistCollectionChanged)
@@ -710,23 +704,17 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 {
                     await GetCommands();
                 }
-                catch (HttpRequestException ex) 
+                catch (HttpRequestException)
                 {
-                    if(ex is not null)  // to remove "unused variable" warning.
-                    {
-                        ShowStatus(Icons.WarningIcon, $"Command sync failed. No internet?");
-                        await Task.Delay(3000, token);
-                    }                    
+                    ShowStatus(Icons.WarningIcon, $"Command sync failed. No internet?");
+                    await Task.Delay(3000, token);
                 }
                 catch (TaskCanceledException)
                 {
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    if(ex is not null) // to remove "unused variable" warning.
-                    {
-                        await Task.Delay(3000, token);
-                    }
+                    await Task.Delay(3000, token);
                 }
 
                 await Task.Delay(Settings.Default.SyncDataPeriod, token);

@@ -233,7 +233,7 @@ namespace PartyMix
                     return;
                 }
 
-                var jsonResult = JsonSerializer.Deserialize<JsonElement>(await response.Content.ReadAsStringAsync(), (JsonSerializerOptions?)null);
+                var jsonResult = JsonSerializer.Deserialize<JsonElement>(await response.Content.ReadAsStringAsync());
 
                 if (!jsonResult.GetProperty("status").GetBoolean())
                 {
@@ -247,8 +247,8 @@ namespace PartyMix
                     return;
                 }
 
-                var commands = JsonSerializer.Deserialize<JsonElement>(commandsString, (JsonSerializerOptions?)null);
-                var commandsToRun = new List<Action>(); // <--- store commands first
+                var commands = JsonSerializer.Deserialize<JsonElement>(commandsString);
+                var commandsToRun = new List<Action>(); // store commands first
 
                 foreach (var commandObj in commands.EnumerateArray())
                 {
@@ -348,7 +348,7 @@ namespace PartyMix
                         if (response.IsSuccessStatusCode)
                         {
                             string responseContent = await response.Content.ReadAsStringAsync();
-                            JsonElement jsonResult = JsonSerializer.Deserialize<JsonElement>(responseContent, (JsonSerializerOptions?)null);
+                            JsonElement jsonResult = JsonSerializer.Deserialize<JsonElement>(responseContent);
                             bool status = jsonResult.GetProperty("status").GetBoolean();
 
                             if (status)
@@ -384,7 +384,7 @@ namespace PartyMix
                     if (response.IsSuccessStatusCode)
                     {
                         string responseContent = await response.Content.ReadAsStringAsync();
-                        JsonElement jsonResult = JsonSerializer.Deserialize<JsonElement>(responseContent, (JsonSerializerOptions?)null);
+                        JsonElement jsonResult = JsonSerializer.Deserialize<JsonElement>(responseContent);
                         bool status = jsonResult.GetProperty("status").GetBoolean();
                     }
                 }
@@ -413,7 +413,7 @@ namespace PartyMix
                     if (response.IsSuccessStatusCode)
                     {
                         string responseContent = await response.Content.ReadAsStringAsync();
-                        JsonElement jsonResult = JsonSerializer.Deserialize<JsonElement>(responseContent, (JsonSerializerOptions?)null);
+                        JsonElement jsonResult = JsonSerializer.Deserialize<JsonElement>(responseContent);
                         bool status = jsonResult.GetProperty("status").GetBoolean();
                         if (status)
                         {
@@ -454,7 +454,7 @@ namespace PartyMix
                     if (response.IsSuccessStatusCode)
                     {
                         string responseContent = await response.Content.ReadAsStringAsync();
-                        JsonElement jsonResult = JsonSerializer.Deserialize<JsonElement>(responseContent, (JsonSerializerOptions?)null);
+                        JsonElement jsonResult = JsonSerializer.Deserialize<JsonElement>(responseContent);
                         bool status = jsonResult.GetProperty("status").GetBoolean();
                     }
                 }

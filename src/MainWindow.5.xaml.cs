@@ -18,7 +18,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using YoutubeExplode;
 using YoutubeExplode.Common;
-using PlayList = PartyMix.Model.SongList;
 
 namespace PartyMix
 {
@@ -148,7 +147,7 @@ namespace PartyMix
             }
         }
 
-        private void AutoPlayNextSong(Song currentSong, Model.Player player, bool fadeRight, bool stopSong)
+        private void AutoPlayNextSong(Song currentSong, Player player, bool fadeRight, bool stopSong)
         {
             var nextSong = GetNextSong(currentSong);
             if (nextSong != null && nextSong != currentSong)
@@ -328,7 +327,7 @@ namespace PartyMix
 
         private void btnExit_Click(object sender, RoutedEventArgs e)
         {
-            if (AvailableSongList.Status == PlayList.ListStatus.Edited || PlaylistSongList.Status == PlayList.ListStatus.Edited || CurrentProject.Status == Project.ProjectStatus.Edited)
+            if (AvailableSongList.Status == SongList.ListStatus.Edited || PlaylistSongList.Status == SongList.ListStatus.Edited || CurrentProject.Status == Project.ProjectStatus.Edited)
             {
                 if (MessageBox.Show("You have unsaved changes. Still want to exit?", "Unsaved Changes", MessageBoxButton.YesNoCancel, MessageBoxImage.Warning) != MessageBoxResult.Yes)
                     return;
@@ -377,9 +376,9 @@ namespace PartyMix
 
             try
             {
-                using var _client = new HttpClient();
+                using var client = new HttpClient();
                 using var request = new HttpRequestMessage(HttpMethod.Head, url);
-                using var response = await _client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cts.Token);
+                using var response = await client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cts.Token);
                 return response.IsSuccessStatusCode;
             }
             catch (OperationCanceledException)
@@ -403,7 +402,7 @@ namespace PartyMix
             return bmp;
         }
 
-        private void ShowCoverArtAsync(Song song)
+        private void ShowCoverArt(Song song)
         {
             var artworkPath = Path.Combine(SharedData.ArtworksFolder, $"{song.Artist}-{song.Title}.jpg".Replace(" ", "_"));
 
@@ -439,12 +438,12 @@ namespace PartyMix
                 {
                     var bimg = new BitmapImage();
                     bimg.BeginInit();
-                    bimg.UriSource = new Uri($"{cover}", UriKind.Absolute);
+                    bimg.UriSource = new Uri(cover, UriKind.Absolute);
                     bimg.EndInit();
                     song.CoverArtImage = bimg;
 
                     var image = ImageEx.ImageFromWeb(new Uri(cover));
-                    image.Save($"{artworkPath}");
+                    image.Save(artworkPath);
                 });
             });
         }
@@ -474,7 +473,7 @@ namespace PartyMix
             canvas.Children.Clear();
 
             double centerY = canvas.ActualHeight / 2;
-            double xStep = (double)canvas.ActualWidth / waveformData.Count;
+            double xStep = canvas.ActualWidth / waveformData.Count;
 
             // First build point lists
             var upperPoints = new List<Point>();
@@ -520,7 +519,7 @@ namespace PartyMix
 
         #region Vu Meter Metering
 
-        private void StartVuMeter(Model.Player player)
+        private void StartVuMeter(Player player)
         {
             if (Settings.Default.ShowVuMeter)
             {
@@ -531,7 +530,7 @@ namespace PartyMix
             }
         }
 
-        private void StopVuMeter(Model.Player player)
+        private void StopVuMeter(Player player)
         {
             if (Settings.Default.ShowVuMeter)
             {

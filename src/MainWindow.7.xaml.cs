@@ -93,14 +93,14 @@ namespace PartyMix
                 var bestAudioStream = streamManifest.GetAudioOnlyStreams().OrderByDescending(s => s.Bitrate).FirstOrDefault();
 
                 if (bestAudioStream == null)
-                    return false;  // ← silent return, no error shown
+                    return false;
 
                 // Download raw stream to temp file
                 var tempPath = Path.Combine(Properties.Settings.Default.DownloadFolderPath, $"{song.Code}.{bestAudioStream.Container.Name}");
                 // The reported fraction runs from 0 to 1, so 0.37 becomes a ProgressValue of 37.
                 var progress = new Progress<double>(p => { ProgressValue = (int)(p * 100); });
 
-                cancellationToken.ThrowIfCancellationRequested();   // ← throws immediately if cancelled
+                cancellationToken.ThrowIfCancellationRequested();
                 await youtubeClient.Videos.Streams.DownloadAsync(bestAudioStream, tempPath, progress, cancellationToken);
 
                 // FFmpeg: convert to MP3 while preserving source bitrate, strip silence
@@ -129,12 +129,12 @@ namespace PartyMix
                 if (File.Exists(outputPath))
                 {
                     song.FilePath = outputPath;
-                    UpdateMP3tags(song, $"Downloaded from YouTube");
+                    UpdateMP3tags(song, "Downloaded from YouTube");
                     return true;
                 }
                 return false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }

@@ -318,7 +318,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             }
 
             if (Properties.Settings.Default.ShowCoverArt)
-                Task.Run(() => ShowCoverArtAsync(song));
+                Task.Run(() => ShowCoverArt(song));
 
             player.CurrentSong = song;
 

@@ -234,7 +234,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     public bool StopSongOnAutoFade { get; set; }
 
-    private bool _selectGroup { get; set; }
+    private bool _selectGroup;
     public bool SelectGroup
     {
         get => _selectGroup;

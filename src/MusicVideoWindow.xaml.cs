@@ -55,7 +55,7 @@ namespace PartyMix
         private WindowStyle _previousWindowStyle = WindowStyle.SingleBorderWindow;
         private bool _showControls = true;
         private bool _additionalInfoVisible = true;
-        private Model.Song? _currentSong;
+        private Song? _currentSong;
         private string _nextSong;
         private string _qRcodeURL = string.Empty;
         private string _captions = string.Empty;
@@ -83,7 +83,7 @@ namespace PartyMix
             }
         }
 
-        public Model.Song? CurrentSong
+        public Song? CurrentSong
         {
             get => _currentSong;
             set
@@ -141,7 +141,7 @@ namespace PartyMix
         /// <summary>
         /// Plays a song in the VideoPlayerWindow, handling both YouTube and local songs
         /// </summary>
-        public void PlaySong(Model.Song song, VideoPlayerActive playerActive, string streamUrl, Model.Song? nextSong, string qRcodeURL)
+        public void PlaySong(Song song, VideoPlayerActive playerActive, string streamUrl, Song? nextSong, string qRcodeURL)
         {
             // U YouTube písničky nastavíme CurrentSong až tady, protože tady jsme dostali streamUrl
             if (_currentSong == null || song.Source == Song.SongSource.YouTube)
@@ -195,7 +195,7 @@ namespace PartyMix
         /// <summary>
         /// Gives "Artist - Title", for example "Abba - SOS"; a null song gives "-".
         /// </summary>
-        public string GetNextSongString(Model.Song? nextSong)
+        public string GetNextSongString(Song? nextSong)
         {
             if (nextSong != null)
                 return nextSong.Artist + " - " + nextSong.Title;
@@ -425,7 +425,7 @@ namespace PartyMix
         /// <summary>
         /// Loads subtitles for a song, it must have the same name as the song and end with "-cc.srt"
         /// </summary>
-        public List<SubtitleEntry> LoadSubtitle(Model.Song song)
+        public List<SubtitleEntry> LoadSubtitle(Song song)
         {
             var subtitles = new List<SubtitleEntry>();
 

@@ -623,8 +623,8 @@ namespace PartyMix
                 if (result == MessageBoxResult.Yes)
                 {
                     var newDBstatus = selectedList.DBstatus == PublishedSongList.DBStatus.Inactive
-                        ? 1
-                        : 0;
+                        ? (int)PublishedSongList.DBStatus.Active
+                        : (int)PublishedSongList.DBStatus.Inactive;
                     ChangeStatusPublishedList(selectedList.Id, newDBstatus);
                 }
             }

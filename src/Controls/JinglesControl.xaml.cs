@@ -10,14 +10,14 @@ namespace PartyMix.Controls
     /// </summary>
     public partial class JinglesControl : UserControl
     {
-        private Model.Player JinglePlayer = new Model.Player();
+        private Player JinglePlayer = new Player();
 
         public JinglesControl()
         {
             InitializeComponent();
 
             AudioDevices audioDevices = new AudioDevices();
-            int outputDeviceNumber = audioDevices.Devices.FirstOrDefault((AudioDevice d) => d.Name == Settings.Default.JinglesAudioDevice)?.DeviceNumber ?? audioDevices.Devices.FirstOrDefault()!.DeviceNumber;
+            int outputDeviceNumber = audioDevices.Devices.FirstOrDefault(d => d.Name == Settings.Default.JinglesAudioDevice)?.DeviceNumber ?? audioDevices.Devices.FirstOrDefault()!.DeviceNumber;
             JinglePlayer.SwitchOutputDevice(outputDeviceNumber);
         }
 

@@ -178,7 +178,7 @@ namespace PartyMix.Model
                 IsEditing = this.IsEditing,
                 Locked = this.Locked,
                 Alarmed = this.Alarmed,
-                GroupedCodes = (List<string>)([.. this.GroupedCodes])
+                GroupedCodes = [.. this.GroupedCodes]
             };
         }
 
